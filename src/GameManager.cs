@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
+using Gardelix;
 
 /// <summary>
 /// Spawns the player side for the chosen mode and decides win or loss from the player's stats and

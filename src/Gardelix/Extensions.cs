@@ -36,7 +36,7 @@ namespace Gardelix
             return vector.x * vector.x + vector.y * vector.y + vector.z * vector.z;
         }
 
-        public static float FastDistance(Vector3 a, Vector3 b)
+        public static float FastDistance(this Vector3 a, Vector3 b)
         {
             float diff_V3_axis_x = a.x - b.x; 
             float diff_V3_axis_y = a.y - b.y;
@@ -54,7 +54,7 @@ namespace Gardelix
         /// Rescales while keeping direction, e.g. (3,4,0), length 5, with max 2 becomes
         /// (1.2,1.6,0). A zero vector with a positive minimum divides by zero.
         /// </summary>
-        public static Vector3 ClampMagnitude( Vector3 vector, float minMagnitude, float maxMagnitude )
+        public static Vector3 ClampMagnitude( this Vector3 vector, float minMagnitude, float maxMagnitude )
         {
             var magnitude = vector.magnitude;
             if( magnitude < minMagnitude )
