@@ -80,7 +80,6 @@ public class CameraFollow : MonoBehaviour
     void LateUpdate()
     {
         if (!playerController) return;
-        if (playerController.IsDead) return;
         if (animating) return;
         if (target && !deathCam)
         {
@@ -98,6 +97,17 @@ public class CameraFollow : MonoBehaviour
             float vertical = CF2Input.GetAxis("Vertical");
             m_ransform.position = Vector3.Lerp(m_ransform.position, m_ransform.position + (m_ransform.forward * vertical) + (m_ransform.right * horizontal), Time.deltaTime * 5);
         }
+    }
+
+    void OnEnable()
+    {
+        GameManager.OnGameEnd += OnGameEnd;
+    }
+
+    // The followed player dies when the game ends: drained to 0 health, or ragdolled.
+    void OnGameEnd(bool isWin)
+    {
+        OnTargetDie();
     }
 
     void OnTargetDie()
@@ -120,7 +130,8 @@ public class CameraFollow : MonoBehaviour
         animating = false;
     }
 
-    void OnDestroy()
+    void OnDisable()
     {
+        GameManager.OnGameEnd -= OnGameEnd;
     }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 [ExecuteInEditMode]
 public class CustomContentSizeFitter : MonoBehaviour
@@ -24,7 +25,9 @@ public class CustomContentSizeFitter : MonoBehaviour
     private void Fit()
     {
         childCount = rect.childCount;
-
+        size = rect.sizeDelta;
+        if (fitX) size.x = LayoutUtility.GetPreferredWidth(rect);
+        if (fitY) size.y = LayoutUtility.GetPreferredHeight(rect);
         rect.sizeDelta = size;
     }
 }

@@ -36,7 +36,7 @@ public class GridFitToViewport : MonoBehaviour {
         float spacingX = gridLayoutGroup.spacing.x;
         int cnti = gridLayoutGroup.constraintCount;
         // With 600 wide, padding 10+10, 3 columns and spacing 12, this gives 580/3 - 12 + 4 =
-        // 181.33 per cell.
+        // 185.33 per cell.
         float dimX = ((viewportSize.x - (padLeft + padRight)) / cnti) - (spacingX) + Mathf.Clamp((spacingX) / cnti, 0, int.MaxValue);
         // fixedSizeY takes priority over scaleYbyX.
         if (!fixedSizeY)
