@@ -193,7 +193,7 @@ public class Bot : MonoBehaviour
         {
             if (marked)
             {
-                Destroy(mark.gameObject);
+                if (mark) Destroy(mark.gameObject);
                 marked = false;
                 TargetSelector.Instance.RemoveMePlease(this);
             }
