@@ -70,6 +70,7 @@ public class GameTests : GameTest
         Assert.True(Ui.HumanUIElements.activeSelf);
         Assert.False(Ui.DemonUIElements.activeSelf || Ui.FistButton.activeSelf);
         Assert.Equal(3, Host.FindAll<DemonBot>().Length);
+        Assert.All(Host.FindAll<DemonBot>(), d => Assert.Contains(GameManager.Instance.spawnPoints, p => Vector3.Distance(p.position, d.transform.position) < 0.2f));
         Assert.Equal(30, Host.FindAll<Cross>().Length);
     }
 

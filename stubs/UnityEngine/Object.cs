@@ -28,7 +28,6 @@ namespace UnityEngine
         public override string ToString() => name;
 
         public static T Instantiate<T>(T original) where T : Object => (T)World.Clone(original, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)World.Clone(original, parent, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             (T)World.Clone(original, null, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
@@ -214,11 +213,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             if (routine != null) routine.done = true;
-        }
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in World.coroutines)
-                if (c.owner == this) c.done = true;
         }
     }
 

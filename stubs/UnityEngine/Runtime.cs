@@ -19,7 +19,6 @@ namespace UnityEngine
         public static float time => (float)now;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float fixedTime => (float)fixedNow;
-        public static float realtimeSinceStartup => (float)realNow;
         public static int frameCount => frames;
         public static double timeAsDouble => now;
         public static double realtimeSinceStartupAsDouble => realNow;
@@ -51,7 +50,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
-        public static void LogWarning(object message) => Console.WriteLine(message);
         public static void LogError(object message) => Console.Error.WriteLine(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -59,8 +57,8 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8,
-        Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17,
+        OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13,
+        WebGLPlayer = 17,
     }
 
     public static class Application
@@ -82,14 +80,14 @@ namespace UnityEngine
         public static int height => screenHeight;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
         public static CursorLockMode lockState;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Space = 32 }
+    public enum KeyCode { None = 0, Escape = 27 }
 
     public static class Input
     {
