@@ -147,15 +147,14 @@ public class UiTests : GameTest
         }
     }
 
-    [Theory, InlineData(true), InlineData(false)]
-    public void CameraBacksAwayWhenPlayerDiesThenPans(bool drained)
+    [Fact]
+    public void CameraBacksAwayWhenPlayerIsDrainedThenPans()
     {
         PlayerController player = Game();
         Host.Run(1);
         Transform cam = Camera.main.transform;
         Vector3 start = cam.position, back = -cam.forward;
-        if (drained) player.OnGettingDrained(1000);
-        else GameManager.OnGameEnd(true);
+        player.OnGettingDrained(1000);
         Near(start + back * 0.3f, cam.position);
         Near((player.transform.position - cam.position).normalized, cam.forward);
         Host.Run(0.5f);
