@@ -48,8 +48,13 @@ public class Bot : MonoBehaviour
         m_transform.eulerAngles = new Vector3(0, heading, 0);
         animController.SetFloat(verticalID, scared ? 1 : 0.5f);
         agent.speed = speed / 2;
-        StartCoroutine(NewHeading());
         camTransform = Camera.main.transform;
+    }
+
+    // Deactivating the object stops the wander loop, so it starts again each time the bot is shown.
+    private void OnEnable()
+    {
+        StartCoroutine(NewHeading());
     }
 
     public Transform camTransform;

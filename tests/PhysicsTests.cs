@@ -76,6 +76,7 @@ public class PhysicsTests : GameTest
         World();
         var bot = Make(Prefabs.Human());
         var agent = bot.GetComponent<NavMeshAgent>();
+        Host.Step();
         Vector3 dest = agent.destination, from = default;
         float last = 0;
         int changes = 0;
@@ -255,6 +256,10 @@ public class PhysicsTests : GameTest
         Camera.main.transform.position = new Vector3(0, 0, 60);
         Host.Step();
         Assert.True(far.activeSelf);
+        var agent = far.GetComponent<NavMeshAgent>();
+        Vector3 dest = agent.destination;
+        Host.Run(5.1f);
+        Assert.NotEqual(dest, agent.destination);
     }
 
     [Fact]
