@@ -202,6 +202,10 @@ public class Bot : MonoBehaviour
                 marked = false;
                 TargetSelector.Instance.RemoveMePlease(this);
             }
+            else
+            {
+                TargetSelector.Instance.notMarkedBots.Remove(this);
+            }
             isDead = true;
             TurnRagdollOnOff(true);
             // The ragdoll body stays in the scene for 10 seconds before it is destroyed.

@@ -237,10 +237,12 @@ public class GameTests : GameTest
         int marked = selector.markedBots.Count;
         foreach (Bot b in selector.markedBots.ToArray()) b.DrainLife(100);
         Assert.Equal($"{marked}/100", Ui.DemonQuota.text);
+        foreach (Bot b in selector.notMarkedBots.Skip(3).ToArray()) b.DrainLife(100);
         Host.Run(25);
         Assert.Empty(selector.markedBots);
         Host.Run(6);
-        Assert.InRange(selector.markedBots.Count, 2, 4);
+        Assert.InRange(selector.markedBots.Count, 2, 3);
+        Assert.All(selector.markedBots, b => Assert.False(b.isDead));
         selector.purifiedCount = 99;
         selector.markedBots[0].DrainLife(100);
         Assert.True(Ui.GameWinMenu.activeSelf);

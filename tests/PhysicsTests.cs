@@ -148,6 +148,8 @@ public class PhysicsTests : GameTest
     {
         World();
         Bot a = Make(Prefabs.Human()).GetComponent<Bot>(), dead = Make(Prefabs.Human(), 5).GetComponent<Bot>();
+        var selector = new GameObject().AddComponent<TargetSelector>();
+        selector.humanBotHolder = selector.transform;
         Host.Step();
         a.OnGetHit(Vector3.forward * 10);
         Assert.False(a.knockedOut);
