@@ -214,10 +214,12 @@ public class DemonBot : MonoBehaviour
         }
 
         yield return new WaitForSeconds(0.5f);
-        // If a drain started, its own exit clears the animation flag instead.
+        // If a drain started, its own exit clears the animation flag instead; otherwise the punch
+        // ends and the fist is disarmed, as the player's release of Fire1 does.
         if (draining == null)
         {
             animController.SetBool("ContinuousAct", false);
+            fist.DisableFist();
         }
 
         punchingCo = null;

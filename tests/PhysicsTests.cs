@@ -182,6 +182,10 @@ public class PhysicsTests : GameTest
         Assert.True(p.knockedOut);
         Host.Run(.2f);
         Assert.False(p.knockedOut);
+        DemonBot demon = Host.FindAll<DemonBot>()[0];
+        demon.GetComponent<NavMeshAgent>().Warp(new Vector3(0, 0, 100));
+        Host.Run(1.6f);
+        Assert.False(demon.fist.fistCollider.enabled);
     }
 
     [Fact]
