@@ -75,6 +75,18 @@ public static class Scenes
         ui.FistButton = Ui(canvas, "FistButton");
         ui.AllCF2Input = Ui(canvas, "AllCF2Input");
 
+        // The people come before the GameManager too: each carries a PlayerController that announces
+        // itself in Awake, and the player spawned by the GameManager must be the last to do so.
+        var bots = new GameObject("HumanBots");
+        var spawner = bots.AddComponent<HumanSpawner>();
+        spawner.humanPrefabs = new[] { human };
+        spawner.overlapMask = Prefabs.PeopleMask;
+        var selector = bots.AddComponent<TargetSelector>();
+        selector.humanBotHolder = bots.transform;
+        selector.markPrefab = Prefabs.Mark();
+        bots.AddComponent<BotCulling>().humanBotHolder = bots.transform;
+        spawner.Spawn();
+
         var manager = new GameObject("GameManager").AddComponent<GameManager>();
         manager.spawnPoints = new Transform[4];
         for (int i = 0; i < 4; i++)
@@ -85,16 +97,6 @@ public static class Scenes
         manager.demonPrefab = demon;
         manager.demonBotPrefab = demonBot;
         manager.playerPrefabs = new[] { human };
-
-        var bots = new GameObject("HumanBots");
-        var spawner = bots.AddComponent<HumanSpawner>();
-        spawner.humanPrefabs = new[] { human };
-        spawner.overlapMask = Prefabs.PeopleMask;
-        var selector = bots.AddComponent<TargetSelector>();
-        selector.humanBotHolder = bots.transform;
-        selector.markPrefab = Prefabs.Mark();
-        bots.AddComponent<BotCulling>().humanBotHolder = bots.transform;
-        spawner.Spawn();
 
         var crosses = new GameObject("CrossSpawner").AddComponent<CrossSpawner>();
         crosses.crossPrefab = Prefabs.Cross();

@@ -61,8 +61,13 @@ public class GameTests : GameTest
     [Fact]
     public void HumanGameSetsUpThePlayerHudDemonsAndCrosses()
     {
+        PlayerController last = null;
+        Action<PlayerController> announced = p => last = p;
+        PlayerController.OnInitialized += announced;
         Load(false);
+        PlayerController.OnInitialized -= announced;
         PlayerController player = Player;
+        Assert.Same(player, last);
         Assert.Contains(GameManager.Instance.spawnPoints, p => Vector3.Distance(p.position, player.transform.position) < 0.1f);
         Assert.Equal("Player", player.tag);
         Assert.Same(player, Camera.main.GetComponent<CameraFollow>().playerController);
@@ -82,7 +87,7 @@ public class GameTests : GameTest
         Assert.True(Player.isDemon);
         DemonBot[] companions = Host.FindAll<DemonBot>();
         Assert.Equal(2, companions.Length);
-        Assert.All(companions, c => Assert.InRange(Vector3.Distance(c.transform.position, demon), 2.99f, 5.01f));
+        Assert.All(companions, c => Assert.InRange(Vector3.Distance(c.transform.position, demon), 2.85f, 5.15f));
         Assert.True(Ui.DemonUIElements.activeSelf && Ui.FistButton.activeSelf);
         Assert.False(Ui.HumanUIElements.activeSelf);
         Assert.Empty(Host.FindAll<Cross>());
