@@ -207,6 +207,10 @@ public class Bot : MonoBehaviour
                 TargetSelector.Instance.notMarkedBots.Remove(this);
             }
             isDead = true;
+            // The dead body is no longer moved by its agent, and a knock-out does not get it up.
+            if (ragdollDisabler != null)
+                StopCoroutine(ragdollDisabler);
+            agent.enabled = false;
             TurnRagdollOnOff(true);
             // The ragdoll body stays in the scene for 10 seconds before it is destroyed.
             Destroy(gameObject, 10);

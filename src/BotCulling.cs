@@ -32,6 +32,8 @@ public class BotCulling : MonoBehaviour
         Vector3 camPos = camTransform.position;
         for (int i = 0; i < botsCount; i++)
         {
+            // A dead bot destroys itself, and its slot is skipped from then on.
+            if (!humanBots[i]) continue;
             humanBots[i].gameObject.SetActive(humanBots[i].position.FastDistance(camPos) < cullingDistance);
         }
     }

@@ -50,14 +50,18 @@ public class DemonBot : MonoBehaviour
         // companion or back.
         companion = GameSettings.isDemon;
         playerTransform = GameManager.Instance.PlayerObject.transform;
-        // The handler is added on Start but removed on OnDisable, so a bot that is disabled and
-        // enabled again stops reacting to the player's drain event.
-        PlayerController.OnDraining += Drain;
         if (!companion)
         {
             // Only enemy bots teleport; companions just follow.
             StartCoroutine(Teleport());
         }
+    }
+
+    // The handler is added on OnEnable and removed on OnDisable, so a bot that is disabled and
+    // enabled again still answers the player's drain event.
+    private void OnEnable()
+    {
+        PlayerController.OnDraining += Drain;
     }
 
     private void OnDisable()
@@ -114,8 +118,8 @@ public class DemonBot : MonoBehaviour
         {
             // Companions pick a fresh random point 3 to 5 units out (with default settings) each
             // frame while farther than the minimum, so they keep drifting instead of stopping on
-            // the player.
-            if (distanceToPlayer > MinFollowDistance)
+            // the player. While a drain runs, they stay with its target.
+            if (distanceToPlayer > MinFollowDistance && draining == null)
             {
                 Vector3 randomPos = RandomNavmeshLocationAroundPoint(playerTransform.position, MinFollowDistance, MaxFollowDistance);
                 agent.SetDestination(randomPos);
@@ -123,7 +127,8 @@ public class DemonBot : MonoBehaviour
         }
         else
         {
-            if (distanceToPlayer > MinFollowDistance)
+            // Likewise, an enemy stays with its drain target instead of following the player.
+            if (distanceToPlayer > MinFollowDistance && draining == null)
             {
                 agent.SetDestination(playerTransform.position);
             }

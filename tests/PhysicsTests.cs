@@ -158,7 +158,11 @@ public class PhysicsTests : GameTest
         dead.OnGetHit(Vector3.forward * 100);
         Host.Step();
         Assert.InRange(a.GetComponent<Rigidbody>().velocity.z, 4.9f, 5.1f);
-        Assert.True(!dead.knockedOut && dead.GetComponent<NavMeshAgent>().enabled);
+        Assert.True(!dead.knockedOut && !dead.GetComponent<NavMeshAgent>().enabled);
+        Host.Run(5);
+        a.DrainLife(100);
+        Host.Run(6);
+        Assert.False(a.GetComponent<NavMeshAgent>().enabled);
     }
 
     [Fact]
@@ -186,6 +190,16 @@ public class PhysicsTests : GameTest
         demon.GetComponent<NavMeshAgent>().Warp(new Vector3(0, 0, 100));
         Host.Run(1.6f);
         Assert.False(demon.fist.fistCollider.enabled);
+        Vector3 at = p.transform.position;
+        var bot = Make(Prefabs.Human(), at.x + 1, at.z).GetComponent<Bot>();
+        Host.Step();
+        bot.OnGetHit(Vector3.down * 11);
+        demon.GetComponent<NavMeshAgent>().Warp(at - Vector3.forward);
+        Host.Run(1.5f);
+        p.transform.position = at + Vector3.left * 30;
+        float health = bot.health;
+        Host.Run(3);
+        Assert.True(bot.health < health - 25, $"{health} -> {bot.health}");
     }
 
     [Fact]
@@ -266,6 +280,10 @@ public class PhysicsTests : GameTest
         Vector3 dest = agent.destination;
         Host.Run(5.1f);
         Assert.NotEqual(dest, agent.destination);
+        Object.DestroyImmediate(far);
+        Camera.main.transform.position = new Vector3(0, 0, 200);
+        Host.Step();
+        Assert.False(near.activeSelf);
     }
 
     [Fact]

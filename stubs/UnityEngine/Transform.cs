@@ -1,11 +1,16 @@
 // Stand-in for Unity's Transform and RectTransform: the hierarchy, local and world pose, and
-// Unity's rotation helpers.
+// Unity's rotation helpers. As in Unity, reading a destroyed Transform's position throws.
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum Space { World, Self }
+
+    public class MissingReferenceException : System.Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
 
     public class Transform : Component, IEnumerable
     {
@@ -71,7 +76,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parentTransform == null ? m_LocalPosition : parentTransform.TransformPoint(m_LocalPosition);
+            get => destroyed ? throw new MissingReferenceException("The Transform has been destroyed but is still read.")
+                : parentTransform == null ? m_LocalPosition : parentTransform.TransformPoint(m_LocalPosition);
             set => m_LocalPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
         }
         public Quaternion rotation
