@@ -23,15 +23,15 @@ public class Menu : MonoBehaviour
                     {
                         adsWatched++;
                     }
+                    // The count is read once the ad reports its result, so the third watched ad
+                    // starts the game.
+                    adCountText.text = string.Format("{0}X", 3 - adsWatched);
+                    if (adsWatched >= 3)
+                    {
+                        GameSettings.isDemon = true;
+                        SceneManager.LoadScene("CityDay");
+                    }
                 });
-                // The count is read right after the ad request, so an ad that reports success
-                // later only shows up in the counter on the next press.
-                adCountText.text = string.Format("{0}X", 3 - adsWatched);
-                if (adsWatched >= 3)
-                {
-                    GameSettings.isDemon = true;
-                    SceneManager.LoadScene("CityDay");
-                }
             }
             else
             {

@@ -168,6 +168,7 @@ public static class Host
         World.RunStarts();
         World.phase = FramePhase.Update;
         World.RunMessage("Update");
+        AdManager.instance.CloseRewarded();
         LeanTween.Tick();
         World.RunCoroutines(false);
         NavMeshAgent.StepAll(Time.deltaTime);

@@ -48,9 +48,7 @@ public class GameTests : GameTest
         Assert.Equal(("Menu", "3X"), (Host.activeScene, menu.adCountText.text));
 
         AdManager.instance.AnswerRewardedAs(true);
-        menu.StartGame(true);
-        menu.StartGame(true);
-        Host.Step();
+        for (int i = 0; i < 2; i++) { menu.StartGame(true); Host.Step(); }
         Assert.Equal(("Menu", "1X"), (Host.activeScene, menu.adCountText.text));
         menu.StartGame(true);
         Host.Step();
