@@ -16,6 +16,11 @@ public class Fist : MonoBehaviour
 
     public void EnableFist()
     {
+        // A disarm still pending from the last punch would turn the collider off during this one.
+        if (fistCo != null)
+        {
+            StopCoroutine(fistCo);
+        }
         fistCollider.GetComponent<Rigidbody>().isKinematic = false;
         fistCollider.enabled = true;
     }

@@ -59,8 +59,6 @@ public static class RagdollCreator
         cj_leftElbow = leftElbow.gameObject.AddComponent<CharacterJoint>();
         cj_rightArm = rightArm.gameObject.AddComponent<CharacterJoint>();
         cj_rightElbow = rightElbow.gameObject.AddComponent<CharacterJoint>();
-        // The chest joint is added but never given a connectedBody, so it stays attached to the
-        // world.
         cj_chest = chest.gameObject.AddComponent<CharacterJoint>();
         cj_head = head.gameObject.AddComponent<CharacterJoint>();
         cj_neck = neck.gameObject.AddComponent<CharacterJoint>();
@@ -138,6 +136,7 @@ public static class RagdollCreator
         // chest.
         cj_head.connectedBody = rb_neck;
         cj_neck.connectedBody = rb_chest;
+        cj_chest.connectedBody = rb_pelvis;
         cj_leftArm.connectedBody = rb_chest;
         cj_leftElbow.connectedBody = rb_leftArm;
         cj_leftHand.connectedBody = rb_leftElbow;

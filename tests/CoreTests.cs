@@ -135,6 +135,7 @@ public class CoreTests : GameTest
             Assert.Same(Body(toward), rig.GetBoneTransform(limb).GetComponent<CharacterJoint>().connectedBody);
         Linked(HumanBodyBones.Head, HumanBodyBones.Neck);
         Linked(HumanBodyBones.Neck, HumanBodyBones.Chest);
+        Linked(HumanBodyBones.Chest, HumanBodyBones.Hips);
         Linked(HumanBodyBones.LeftUpperArm, HumanBodyBones.Chest);
         Linked(HumanBodyBones.RightLowerArm, HumanBodyBones.RightUpperArm);
         Linked(HumanBodyBones.LeftHand, HumanBodyBones.LeftLowerArm);
