@@ -58,8 +58,10 @@ public class CarSpawner : MonoBehaviour
             {
                 forward += hits[j].transform.forward;
             }
-            // Forward is the mean of the hits' forward vectors and is not normalised.
-            forward /= hits.Length;
+            // Forward is the mean of the hits' forward vectors and is not normalised. With no hit it
+            // stays zero, and the car keeps its spawn rotation.
+            if (hits.Length > 0)
+                forward /= hits.Length;
             Debug.Log(forward);
             spawnedCars[i] = Instantiate(carPrefabs[Random.Range(0, carPrefabs.Length)], pos, Quaternion.identity, transform);
             spawnedCars[i].transform.forward = forward;

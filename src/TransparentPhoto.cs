@@ -73,9 +73,9 @@ public class TransparentPhoto : MonoBehaviour
                 var newPos = m_bounds.center;
                 newPos.z = -3;
                 renderCam.transform.position = newPos;
-                // orthographicSize is half the visible height. The smaller of width and height is
-                // used, e.g. w=2, h=4 gives size 2, showing 4 units vertically.
-                if (w < h) renderCam.orthographicSize = w;
+                // orthographicSize is half the visible height. The larger of width and height is
+                // used, e.g. w=2, h=4 gives size 4, showing 8 units vertically.
+                if (w > h) renderCam.orthographicSize = w;
                 else renderCam.orthographicSize = h;
             }
             else
@@ -129,6 +129,8 @@ public class TransparentPhoto : MonoBehaviour
         ExportFrame(out Texture2D capturedImage);
 
         var capturedImageInBytes = capturedImage.EncodeToPNG();
+        DestroyImmediate(capturedImage);
+        DestroyImmediate(renderTexture);
 
         // E.g. index 3 and prefab "Tree" give "3_Tree_thumb.png". saveFolder is concatenated
         // directly, so it needs leading and trailing slashes. An existing file of the same name is
@@ -171,7 +173,7 @@ public class TransparentPhoto : MonoBehaviour
     /// </summary>
     Rect BoundsToRect(GameObject go)
     {
-        var mf = go.GetComponent<MeshFilter>().mesh;
+        var mf = go.GetComponent<MeshFilter>().sharedMesh;
         var vertices = mf.vertices;
         for (var i = 0; i < vertices.Length; i++)
         {
@@ -258,6 +260,8 @@ public class TransparentPhoto : MonoBehaviour
         ExportFrame(out Texture2D capturedImage);
 
         var capturedImageInBytes = capturedImage.EncodeToPNG();
+        DestroyImmediate(capturedImage);
+        DestroyImmediate(renderTexture);
 
         string fileName = string.Format("ScreenShot_{0}", System.DateTime.Now.ToFileTime());
 
@@ -379,7 +383,7 @@ public class TransparentPhoto : MonoBehaviour
         MeshFilter component = aObj.GetComponent<MeshFilter>();
         if (component != null)
         {
-            mesh = component.mesh;
+            mesh = component.sharedMesh;
         }
         else
         {

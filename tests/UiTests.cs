@@ -214,12 +214,15 @@ public class UiTests : GameTest
         (photo.useScreenSize, photo.FrameWidth, photo.FrameHeight) = (!ortho, 64, 32);
         photo.Prefabs = new[] { Box("A", new Vector3(1, 2, 1), ortho), Box("B", new Vector3(2, 1, 1), ortho) };
         if (!ortho) foreach (GameObject go in photo.Prefabs) go.SetActive(false);
+        Mesh[] Meshes() => photo.Prefabs.Select(go => go.GetComponent<MeshFilter>().sharedMesh).ToArray();
+        Mesh[] meshes = Meshes();
         photo.CreatePreviewImage();
         Host.Run(1);
         foreach (string name in ortho ? new[] { "0_A", "1_B" } : new[] { "A", "B" })
             Picture(Host.dataPath + "/Sprites/Thumbnails/" + name + "_thumb.png", ortho ? 64 : 80, ortho ? 32 : 60, 0);
         Near(new Vector3(0, 0.5f, ortho ? -3 : -2), cam.transform.position);
-        if (ortho) Assert.Equal(1f, cam.orthographicSize);
+        if (ortho) Assert.Equal(2f, cam.orthographicSize);
+        Assert.Equal(meshes, Meshes());
         Assert.Null(Object.FindObjectOfType<MeshRenderer>());
     }
 

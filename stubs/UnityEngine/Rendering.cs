@@ -100,7 +100,19 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
+        [NonSerialized] Mesh instance;
+
+        /// <summary>As in Unity, the first read copies the shared mesh and puts the copy in its place.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (sharedMesh != null && sharedMesh != instance)
+                    sharedMesh = instance = new Mesh { vertices = (Vector3[])sharedMesh.vertices.Clone() };
+                return sharedMesh;
+            }
+            set => sharedMesh = value;
+        }
     }
 
     public class Mesh : Object
