@@ -14,7 +14,7 @@ public class AdManager
     /// <summary>How many interstitials the game has asked for.</summary>
     public int interstitialRequests { get; private set; }
 
-    /// <summary>For tests only: the answer that every later rewarded ad gives.</summary>
+    /// <summary>For tests only: the answer that each rewarded ad gives when it closes from now on.</summary>
     public void AnswerRewardedAs(bool watched)
     {
         rewardedAnswer = watched;
