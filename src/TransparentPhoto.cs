@@ -80,22 +80,22 @@ public class TransparentPhoto : MonoBehaviour
             }
             else
             {
-                Bounds bounds2 = GetMaxBounds(go);
+                Bounds bounds = GetMaxBounds(go);
 
                 float screenMargin = 0f;
                 
                 // The camera backs off along its forward axis by the largest box side.
                 // screenMargin is 0, so only that term counts, e.g. a 1×3×2 box puts the camera 3
                 // units from the center.
-                Vector3 boxSize = bounds2.max - bounds2.min;
-                float boxSize2 = Mathf.Max(new float[] { boxSize.x, boxSize.y, boxSize.z });
+                Vector3 boxSize = bounds.max - bounds.min;
+                float largestSide = Mathf.Max(new float[] { boxSize.x, boxSize.y, boxSize.z });
                 float frustumHeight = 2.0f * Mathf.Tan(renderCam.fieldOfView * 0.5f * Mathf.Deg2Rad);
                 
-                float distance = screenMargin * boxSize2 / frustumHeight;
+                float distance = screenMargin * largestSide / frustumHeight;
 
-                distance += 1.0f * boxSize2;
+                distance += 1.0f * largestSide;
                 
-                renderCam.transform.position = bounds2.center - distance * renderCam.transform.forward;
+                renderCam.transform.position = bounds.center - distance * renderCam.transform.forward;
 
             }
         }
@@ -173,8 +173,8 @@ public class TransparentPhoto : MonoBehaviour
     /// </summary>
     Rect BoundsToRect(GameObject go)
     {
-        var mf = go.GetComponent<MeshFilter>().sharedMesh;
-        var vertices = mf.vertices;
+        var mesh = go.GetComponent<MeshFilter>().sharedMesh;
+        var vertices = mesh.vertices;
         for (var i = 0; i < vertices.Length; i++)
         {
             vertices[i] = go.transform.TransformPoint(vertices[i]);
@@ -339,7 +339,7 @@ public class TransparentPhoto : MonoBehaviour
     {
         Vector3 center = bounds.center;
         Vector3 extents = bounds.extents;
-        Vector2[] array = new Vector2[]
+        Vector2[] corners = new Vector2[]
         {
             WorldToGUIPoint(new Vector3(center.x - extents.x, center.y - extents.y, center.z - extents.z)),
             WorldToGUIPoint(new Vector3(center.x + extents.x, center.y - extents.y, center.z - extents.z)),
@@ -350,19 +350,19 @@ public class TransparentPhoto : MonoBehaviour
             WorldToGUIPoint(new Vector3(center.x - extents.x, center.y + extents.y, center.z + extents.z)),
             WorldToGUIPoint(new Vector3(center.x + extents.x, center.y + extents.y, center.z + extents.z))
         };
-        Vector2 vector = array[0];
-        Vector2 vector2 = array[0];
-        foreach (Vector2 v in array)
+        Vector2 min = corners[0];
+        Vector2 max = corners[0];
+        foreach (Vector2 v in corners)
         {
-            vector = Vector2.Min(vector, v);
-            vector2 = Vector2.Max(vector2, v);
+            min = Vector2.Min(min, v);
+            max = Vector2.Max(max, v);
         }
-        return new Rect(vector.x, vector.y, vector2.x - vector.x, vector2.y - vector.y);
+        return new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
     }
     public static Vector2 WorldToGUIPoint(Vector3 world)
     {
         Vector2 result = Camera.main.WorldToScreenPoint(world);
-        result.y = (float)Screen.height - result.y;
+        result.y = Screen.height - result.y;
         return result;
     }
 
@@ -380,17 +380,17 @@ public class TransparentPhoto : MonoBehaviour
         }
         Transform transform = aObj.transform;
         Mesh mesh = null;
-        MeshFilter component = aObj.GetComponent<MeshFilter>();
-        if (component != null)
+        MeshFilter meshFilter = aObj.GetComponent<MeshFilter>();
+        if (meshFilter != null)
         {
-            mesh = component.sharedMesh;
+            mesh = meshFilter.sharedMesh;
         }
         else
         {
-            SkinnedMeshRenderer component2 = aObj.GetComponent<SkinnedMeshRenderer>();
-            if (component2 != null)
+            SkinnedMeshRenderer skinnedMeshRenderer = aObj.GetComponent<SkinnedMeshRenderer>();
+            if (skinnedMeshRenderer != null)
             {
-                mesh = component2.sharedMesh;
+                mesh = skinnedMeshRenderer.sharedMesh;
             }
         }
         if (mesh == null)
@@ -405,25 +405,25 @@ public class TransparentPhoto : MonoBehaviour
             return new Bounds(aObj.transform.position, Vector3.one);
         }
         // Min and max start at the first vertex, so the loop begins at 1.
-        Vector3 vector = transform.TransformPoint(vertices[0]);
-        Vector3 vector2 = vector;
+        Vector3 min = transform.TransformPoint(vertices[0]);
+        Vector3 max = min;
         for (int i = 1; i < vertices.Length; i++)
         {
-            Vector3 vector3 = transform.TransformPoint(vertices[i]);
+            Vector3 point = transform.TransformPoint(vertices[i]);
             for (int j = 0; j < 3; j++)
             {
-                if (vector3[j] > vector2[j])
+                if (point[j] > max[j])
                 {
-                    vector2[j] = vector3[j];
+                    max[j] = point[j];
                 }
-                if (vector3[j] < vector[j])
+                if (point[j] < min[j])
                 {
-                    vector[j] = vector3[j];
+                    min[j] = point[j];
                 }
             }
         }
         Bounds result = default(Bounds);
-        result.SetMinMax(vector, vector2);
+        result.SetMinMax(min, max);
         return result;
     }
 
