@@ -34,10 +34,10 @@ public class GridFitToViewport : MonoBehaviour {
         int padRight = gridLayoutGroup.padding.right;
 
         float spacingX = gridLayoutGroup.spacing.x;
-        int cnti = gridLayoutGroup.constraintCount;
+        int columnCount = gridLayoutGroup.constraintCount;
         // With 600 wide, padding 10+10, 3 columns and spacing 12, this gives 580/3 - 12 + 4 =
         // 185.33 per cell.
-        float dimX = ((viewportSize.x - (padLeft + padRight)) / cnti) - (spacingX) + Mathf.Clamp((spacingX) / cnti, 0, int.MaxValue);
+        float dimX = ((viewportSize.x - (padLeft + padRight)) / columnCount) - (spacingX) + Mathf.Clamp((spacingX) / columnCount, 0, int.MaxValue);
         // fixedSizeY takes priority over scaleYbyX.
         if (!fixedSizeY)
         {

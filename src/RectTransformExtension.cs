@@ -9,26 +9,26 @@ public static class RectTransformExtension
     /// </summary>
     public static Vector2 GetProperSize(this RectTransform rectTransform)
     {
-        Vector2 vec2 = new Vector2(rectTransform.rect.width, rectTransform.rect.height);
+        Vector2 size = new Vector2(rectTransform.rect.width, rectTransform.rect.height);
         // Only the case where both are zero counts as unsized, so a 0 by 100 rect is returned as
         // it is.
-        if (vec2.x == 0f && vec2.y == 0f)
+        if (size.x == 0f && size.y == 0f)
         {
-            vec2.x = LayoutUtility.GetPreferredWidth(rectTransform);
-            vec2.y = LayoutUtility.GetPreferredHeight(rectTransform);
+            size.x = LayoutUtility.GetPreferredWidth(rectTransform);
+            size.y = LayoutUtility.GetPreferredHeight(rectTransform);
         }
 
-        if (vec2.x == 0f && vec2.y == 0f)
+        if (size.x == 0f && size.y == 0f)
         {
             var layout = rectTransform.GetComponent<LayoutGroup>();
             // With no LayoutGroup the result stays zero.
             if (layout != null)
             {
-                vec2.x = layout.preferredWidth;
-                vec2.y = layout.preferredHeight;
+                size.x = layout.preferredWidth;
+                size.y = layout.preferredHeight;
             }
         }
 
-        return vec2;
+        return size;
     }
 }

@@ -28,15 +28,15 @@ namespace UnityEngine.UI
         /// </summary>
         public override void SetLayoutHorizontal()
         {
-            float height = rectTransform.sizeDelta.x;
+            float width = rectTransform.sizeDelta.x;
             int paddingLeft = padding.left;
             int paddingRight = padding.right;
-            float RectSize = height - (paddingLeft + paddingRight);
+            float childWidth = width - (paddingLeft + paddingRight);
             for (int i = 0; i < transform.childCount; i++)
             {
                 var rec = transform.GetChild(i).GetComponent<RectTransform>();
 
-                rec.sizeDelta = new Vector2(RectSize, rec.sizeDelta.y);
+                rec.sizeDelta = new Vector2(childWidth, rec.sizeDelta.y);
             }
         }
 
