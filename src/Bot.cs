@@ -70,8 +70,8 @@ public class Bot : MonoBehaviour
     void TurnRagdollOnOff(bool isOn)
     {
         animController.enabled = !isOn;
-        Rigidbody[] rigdolls = GetComponentsInChildren<Rigidbody>(true);
-        foreach (Rigidbody r in rigdolls)
+        Rigidbody[] ragdolls = GetComponentsInChildren<Rigidbody>(true);
+        foreach (Rigidbody r in ragdolls)
         {
             if (r.transform != m_transform)
             {

@@ -27,7 +27,7 @@ public class CameraFollow : MonoBehaviour
     [ReadOnlyAttribute]
     public Transform playerTransform;
     [ReadOnlyAttribute]
-    public Transform m_ransform;
+    public Transform m_transform;
     private Vector3 rotationVelocity;
     private Vector3 positionVelocity;
     private bool deathCam;
@@ -45,7 +45,7 @@ public class CameraFollow : MonoBehaviour
             lookOffset = new Vector3(0, 3f, -3f);
         }
         cam = GetComponent<Camera>();
-        m_ransform = transform;
+        m_transform = transform;
     }
 
     public void SetUp(PlayerController player)
@@ -72,7 +72,7 @@ public class CameraFollow : MonoBehaviour
             aimX += Input.GetAxis("Mouse X") * rotationMultipler;
             aimY += Input.GetAxis("Mouse Y") * rotationMultipler;
         }
-        // Pitch is kept between -40 and 60. It is negated at line 316, so a positive aimY tilts
+        // Pitch is kept between -40 and 60. It is negated in LateUpdate, so a positive aimY tilts
         // the camera up.
         aimY = Mathf.Clamp(aimY, -40, 60);
     }
@@ -86,16 +86,16 @@ public class CameraFollow : MonoBehaviour
             // The offset is in the player's local axes, so a z of -4 places the camera 4 units
             // behind the player whichever way it faces.
             Vector3 fwdPos = playerTransform.position + (lookOffset.z * playerTransform.forward) + (lookOffset.y * playerTransform.up) + (lookOffset.x * playerTransform.right);
-            m_ransform.position = Vector3.SmoothDamp(m_ransform.position, fwdPos, ref positionVelocity, smoothDampSpeed);
+            m_transform.position = Vector3.SmoothDamp(m_transform.position, fwdPos, ref positionVelocity, smoothDampSpeed);
             // The Slerp factor depends on frame time. At 10 and 60 fps, it covers about 16% of the
             // remaining turn each frame.
-            m_ransform.rotation = Quaternion.Slerp(m_ransform.rotation, Quaternion.Euler(-aimY, playerTransform.eulerAngles.y, 0), smoothSpeed * Time.deltaTime);
+            m_transform.rotation = Quaternion.Slerp(m_transform.rotation, Quaternion.Euler(-aimY, playerTransform.eulerAngles.y, 0), smoothSpeed * Time.deltaTime);
         }
         else if (deathCam)
         {
             float horizontal = CF2Input.GetAxis("Horizontal");
             float vertical = CF2Input.GetAxis("Vertical");
-            m_ransform.position = Vector3.Lerp(m_ransform.position, m_ransform.position + (m_ransform.forward * vertical) + (m_ransform.right * horizontal), Time.deltaTime * 5);
+            m_transform.position = Vector3.Lerp(m_transform.position, m_transform.position + (m_transform.forward * vertical) + (m_transform.right * horizontal), Time.deltaTime * 5);
         }
     }
 
@@ -122,9 +122,9 @@ public class CameraFollow : MonoBehaviour
     IEnumerator MoveBack()
     {
         animating = true;
-        m_ransform.position += m_ransform.forward * -0.3f;
-        LeanTween.move(gameObject, m_ransform.position - m_ransform.forward * 2, 2f).setEaseInOutSine();
-        m_ransform.rotation = Quaternion.LookRotation(target.position - m_ransform.position);
+        m_transform.position += m_transform.forward * -0.3f;
+        LeanTween.move(gameObject, m_transform.position - m_transform.forward * 2, 2f).setEaseInOutSine();
+        m_transform.rotation = Quaternion.LookRotation(target.position - m_transform.position);
         yield return new WaitForSeconds(2);
         deathCam = true;
         animating = false;

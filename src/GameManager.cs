@@ -43,7 +43,7 @@ public class GameManager : MonoBehaviour
 
     private void OnEnable()
     {
-        PlayerController.OnHealthChanged += OnHealthCanged;
+        PlayerController.OnHealthChanged += OnHealthChanged;
         PlayerController.OnSalvationChanged += OnSalvationChanged;
         PlayerController.OnDemonPowerChanged += OnDemonPowerChanged;
         TargetSelector.OnQuotaChanged += OnQuotaChanged;
@@ -51,7 +51,7 @@ public class GameManager : MonoBehaviour
 
     private void OnDisable()
     {
-        PlayerController.OnHealthChanged -= OnHealthCanged;
+        PlayerController.OnHealthChanged -= OnHealthChanged;
         PlayerController.OnSalvationChanged -= OnSalvationChanged;
         PlayerController.OnDemonPowerChanged -= OnDemonPowerChanged;
         TargetSelector.OnQuotaChanged -= OnQuotaChanged;
@@ -105,7 +105,7 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    private void OnHealthCanged(float value)
+    private void OnHealthChanged(float value)
     {
         if (isGameEnd)
             return;

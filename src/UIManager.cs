@@ -35,7 +35,7 @@ public class UIManager : MonoBehaviour
     private void OnEnable()
     {
         PlayerController.OnInitialized += OnPlayerInit;
-        PlayerController.OnHealthChanged += OnHealthCanged;
+        PlayerController.OnHealthChanged += OnHealthChanged;
         PlayerController.OnSalvationChanged += OnSalvationChanged;
         PlayerController.OnDemonPowerChanged += OnDemonPowerChanged;
         TargetSelector.OnQuotaChanged += OnQuotaChanged;
@@ -45,7 +45,7 @@ public class UIManager : MonoBehaviour
     private void OnDisable()
     {
         PlayerController.OnInitialized -= OnPlayerInit;
-        PlayerController.OnHealthChanged -= OnHealthCanged;
+        PlayerController.OnHealthChanged -= OnHealthChanged;
         PlayerController.OnSalvationChanged -= OnSalvationChanged;
         PlayerController.OnDemonPowerChanged -= OnDemonPowerChanged;
         TargetSelector.OnQuotaChanged -= OnQuotaChanged;
@@ -110,7 +110,7 @@ public class UIManager : MonoBehaviour
         HumanUIElements.SetActive(!GameSettings.isDemon);
     }
 
-    private void OnHealthCanged(float value)
+    private void OnHealthChanged(float value)
     {
         HealthSlider.value = value;
     }
