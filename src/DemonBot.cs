@@ -365,7 +365,7 @@ public class DemonBot : MonoBehaviour
         randomPos = randomPos.ClampMagnitude(minRadius, maxRadius);
         randomPos += center;
         NavMeshHit hit;
-        if (NavMesh.SamplePosition(randomPos, out hit, 3, -1))
+        if (NavMesh.SamplePosition(randomPos, out hit, 3, NavMesh.AllAreas))
         {
             randomPos = hit.position;
         }

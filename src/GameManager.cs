@@ -205,7 +205,7 @@ public class GameManager : MonoBehaviour
         randomPos = randomPos.ClampMagnitude(minRadius, maxRadius);
         randomPos += center;
         UnityEngine.AI.NavMeshHit hit;
-        if (UnityEngine.AI.NavMesh.SamplePosition(randomPos, out hit, 3, -1))
+        if (UnityEngine.AI.NavMesh.SamplePosition(randomPos, out hit, 3, UnityEngine.AI.NavMesh.AllAreas))
         {
             randomPos = hit.position;
         }

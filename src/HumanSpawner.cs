@@ -63,7 +63,7 @@ public class HumanSpawner : MonoBehaviour
         // end up near another object.
         Vector3 finalPos = Vector3.zero;
         NavMeshHit hit;
-        if (NavMesh.SamplePosition(randomPos, out hit, radius, -1))
+        if (NavMesh.SamplePosition(randomPos, out hit, radius, NavMesh.AllAreas))
         {
             finalPos = hit.position;
         }

@@ -5,9 +5,6 @@ using MyBox;
 using Gardelix;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using RuntimePlatform = UnityEngine.RuntimePlatform;
-using Time = UnityEngine.Time;
-using Vector3 = UnityEngine.Vector3;
 
 /// <summary>
 /// Drives both the demon and the human from one script, switched by isDemon. Input and meters
